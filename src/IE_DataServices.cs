@@ -1,0 +1,366 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+using BayatGames.SaveGameFree;
+public class IE_DataServices : MonoBehaviour
+{
+    public static string s_ApiUri = "http://dev.game-services.example/standalone/api/";
+    public static string s_EduKey = "YOUR_EDU_KEY";
+    public static string s_RegisterKey = "xdqfj";
+    public static string s_LoginKey = "jpqkv";
+    public static string s_LevelDataKey = "gqhni";
+
+    public static string s_InGameKey = "InGame";
+
+    public static string s_InternetCheck = "ping";
+    public const string s_GameID = "5";
+    public const string s_PP_GameName = "dg_ds_";
+    public const string s_PP_PlayerID = "PID";
+    public const string s_PP_RegisterDone = "rD";
+    public const string s_PP_LogData = "lD";
+    public const string s_PP_LevelFailData = "dg_lfD";
+
+    [Serializable]
+    public class RegisterData
+    {
+        public string e;
+    }
+
+    [Serializable]
+    public class LogData
+    {
+        public int date;
+        public int pID;
+        public int count;
+        public int duration;
+
+        public LogData(LogData copy)
+        {
+            date = copy.date;
+            pID = copy.pID;
+            count = copy.count;
+            duration = copy.duration;
+        }
+
+        public LogData(int dt, int p = 0, int c = 0, int d = 0)
+        {
+            date = dt;
+            pID = p;
+            count = c;
+            duration = d;
+        }
+    }
+
+    private float f_LastStepTime = 0;
+
+    public int i_IntervalTime;
+
+    public bool b_InternetAvailable = false;
+
+    public List<LogData> _LogData = new List<LogData>();
+    public List<LevelPassData> _LevelFailData = new List<LevelPassData>();
+
+    // FIELDS
+    private bool b_RegisterDone;
+
+    public int i_PlayerID = -1;
+    public static IE_DataServices instance;
+    private void Awake()
+    {
+        if (instance == null)
+        {
+            instance = this;
+        }
+        SaveGame.Clear();
+        if (SaveGame.Exists(s_PP_GameName))
+        {
+            i_PlayerID = SaveGame.Load<int>(s_PP_GameName + s_PP_PlayerID, -1);
+            b_RegisterDone = SaveGame.Load<bool>(s_PP_GameName + s_PP_RegisterDone, false);
+            _LogData = SaveGame.Load<List<LogData>>(s_PP_GameName + s_PP_LogData, new List<LogData>());
+            _LevelFailData = SaveGame.Load<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, new List<LevelPassData>());
+        }
+        else
+        {
+            SaveGame.Save(s_PP_GameName, "0");
+        }
+
+        if (!b_RegisterDone)
+        {
+            StartCoroutine(CO_SendRegister(1));
+        }
+        else
+        {
+            StartCoroutine(CO_SendLevelFail(-1, false));
+            VO_StartPolling(1);
+        }
+    }
+
+    void VO_SendLogin(LogData data)
+    {
+        if (data.pID < 0)
+        {
+            data.pID = i_PlayerID;
+        }
+        string parameters = "a=" + s_GameID + "&b=" + data.pID + "&c=" + data.date + "&d=" + data.count + "&e=" + data.duration;
+        NetworkProxy np = new NetworkProxy();
+        StartCoroutine(np.GetResponseFromRequest(s_LoginKey, parameters));
+    }
+
+    public void PVO_SendLevelPass(int levelID, bool fail)
+    {
+        if (!b_RegisterDone)
+        {
+            LevelPassData l = new LevelPassData(levelID, fail);
+            _LevelFailData.Add(l);
+        }
+        else
+        {
+            StartCoroutine(CO_SendLevelFail(levelID, fail));
+        }
+    }
+
+    void VO_SendLevelFail(LevelPassData data, int count)
+    {
+        DateTime d = DateTime.Now;
+        string desc = data.b_Fail ? "LevelFail: " + data.levelID : "LevelSuccess: " + data.levelID;
+        int c = count;
+        if (!data.b_Fail)
+            c = 1;
+        string parameters = "a=" + s_GameID + "&b=" + i_PlayerID + "&c=" + ReturnDate(d) + "&d=" + desc + "&e=" + c;
+        NetworkProxy np = new NetworkProxy();
+        StartCoroutine(np.GetResponseFromRequest(s_LevelDataKey, parameters));
+    }
+
+    IEnumerator CO_SendLevelFail(int levelID, bool fail)
+    {
+        // If Level ID is -1, dont include it in the list.
+        if (levelID > -1)
+        {
+            LevelPassData l = new LevelPassData(levelID, fail);
+            _LevelFailData.Add(l);
+        }
+        yield return StartCoroutine(CO_InternetCheck());
+
+        if (b_InternetAvailable)
+        {
+            if (_LevelFailData.Count > 0)
+            {
+                LevelPassData passData = _LevelFailData[0];
+                int statCount = 1;
+                for (int i = 1; i < _LevelFailData.Count; i++)
+                {
+                    if (passData.levelID == _LevelFailData[i].levelID)
+                    {
+                        statCount++;
+                    }
+                    else
+                    {
+                        VO_SendLevelFail(passData, statCount);
+                        statCount = 1;
+                        passData = _LevelFailData[i];
+                    }
+                }
+
+                VO_SendLevelFail(passData, statCount);
+                _LevelFailData.Clear();
+                SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
+
+            }
+        }
+    }
+
+    int ReturnDate(DateTime date)
+    {
+        int month = date.Month;
+        int day = date.Day;
+
+        string s = date.Year.ToString();
+        if (month < 10)
+            s += "0" + month;
+        else
+        {
+            s += month;
+        }
+        if (day < 10)
+            s += "0" + day;
+        else
+        {
+            s += day;
+        }
+
+        int value = -1;
+        int.TryParse(s, out value);
+        return value;
+
+    }
+
+    void VO_StartPolling(int c)
+    {
+        StartCoroutine(CO_PollLogins(c));
+    }
+
+    public IEnumerator CO_InternetCheck()
+    {
+        NetworkProxy np = new NetworkProxy();
+        StartCoroutine(np.GetResponseFromRequest(s_InternetCheck, string.Empty));
+
+        while (np.GetJsonResponse() == null)
+            yield return null;
+
+        if (np.GetJsonResponse() == "OK")
+        {
+            b_InternetAvailable = true;
+        }
+        else
+        {
+            b_InternetAvailable = false;
+            Debug.Log("No Net Connection");
+        }
+    }
+
+    IEnumerator CO_SendRegister(int c)
+    {
+
+        yield return StartCoroutine(CO_InternetCheck());
+
+        if (!b_InternetAvailable)
+        {
+            VO_StartPolling(c);
+            yield break;
+        }
+
+        string deviceType = "2";
+
+#if UNITY_EDITOR
+        deviceType = "1";
+#endif
+        string parameters = "a=" + s_GameID + "&b=" + SystemInfo.deviceUniqueIdentifier + "&c=" + SystemInfo.deviceModel + " " + SystemInfo.operatingSystem + "&d=" + deviceType;
+
+        NetworkProxy nP = new NetworkProxy();
+        StartCoroutine(nP.GetResponseFromRequest(s_RegisterKey, parameters));
+
+        while (nP.GetJsonResponse() == null)
+            yield return null;
+
+        RegisterData data = JsonUtility.FromJson<RegisterData>(nP.GetJsonResponse());
+        int.TryParse(data.e, out i_PlayerID);
+        if (i_PlayerID < 0)
+        {
+            Debug.LogError("Player ID Couldnt be Parsed!");
+            yield break;
+        }
+
+        SaveGame.Save(s_PP_GameName + s_PP_PlayerID, i_PlayerID);
+        b_RegisterDone = true;
+        SaveGame.Save(s_PP_GameName + s_PP_RegisterDone, b_RegisterDone);
+
+        yield return null;
+
+        VO_StartPolling(c);
+
+    }
+
+    IEnumerator CO_PollLogins(int Ccount)
+    {
+        float timeCounter = 0;
+        int cCount = Ccount;
+        int dTime = 0;
+
+        while (true)
+        {
+            yield return StartCoroutine(CO_InternetCheck());
+            DateTime time = DateTime.Now;
+
+            int pID = i_PlayerID;
+
+            LogData logData = new LogData(ReturnDate(time), pID, cCount, dTime);
+            cCount = 0;
+            dTime = i_IntervalTime;
+
+            _LogData.Add(logData);
+            SaveGame.Save(s_PP_GameName + s_PP_LogData, _LogData);
+
+            f_LastStepTime = Time.time;
+
+            if (b_InternetAvailable)
+            {
+                if (b_RegisterDone)
+                {
+
+                    if (_LogData.Count > 0)
+                    {
+                        LogData data = new LogData(_LogData[0]);
+                        for (int i = 1; i < _LogData.Count; i++)
+                        {
+                            if (_LogData[i].date == data.date)
+                            {
+                                data.count += _LogData[i].count;
+                                data.duration += _LogData[i].duration;
+
+                            }
+                            else
+                            {
+
+                                VO_SendLogin(data);
+                                data = new LogData(_LogData[i]);
+                            }
+
+                        }
+
+                        VO_SendLogin(data);
+                    }
+                    _LogData.Clear();
+                    SaveGame.Save(s_PP_GameName + s_PP_LogData, _LogData);
+                }
+                else
+                {
+                    StartCoroutine(CO_SendRegister(0));
+                    yield break;
+                }
+            }
+            else
+            {
+                Debug.Log("Net Not Available");
+            }
+
+            while (timeCounter < i_IntervalTime)
+            {
+                timeCounter += Time.deltaTime;
+                yield return null;
+            }
+
+            timeCounter = 0;
+            yield return null;
+
+        }
+
+    }
+
+    private void OnDisable()
+    {
+        StopAllCoroutines();
+    }
+
+    private void OnApplicationQuit()
+    {
+        float fTime = Time.time - f_LastStepTime;
+
+        LogData logData = new LogData(ReturnDate(DateTime.Now), i_PlayerID, 0, (int)fTime);
+
+        _LogData.Add(logData);
+        SaveGame.Save(s_PP_GameName + s_PP_LogData, _LogData);
+    }
+
+    public class LevelPassData
+    {
+        public int levelID;
+        public bool b_Fail;
+
+        public LevelPassData(int id, bool b)
+        {
+            levelID = id;
+            b_Fail = b;
+        }
+    }
+}
