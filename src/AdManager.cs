@@ -18,6 +18,7 @@ public class AdManager : MonoBehaviour, IInterstitialAdListener, IBannerAdListen
         if (instance == null)
         {
             instance = this;
+            Init();
         }
     }
 

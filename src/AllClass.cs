@@ -27,7 +27,7 @@ public class NetworkProxy
 	/// GET request built as apiUri + apiKey + "?" + parameters; ends with isDone true and
 	/// jsonResponse set, or exits early with isDone still false.
 	/// </summary>
-	public System.Collections.IEnumerator GetResponseFromRequest (string apiKey, string parameters, bool doReload)
+	public System.Collections.IEnumerator GetResponseFromRequest (string apiKey, string parameters, bool doReload = false)
 	{
 		isDone = false;
 		jsonResponse = null;

@@ -376,7 +376,7 @@ public class GameManager : MonoBehaviour
         {
             PlayerPrefs.SetInt("isProKey", 0);
         }
-        if(CharacterControllerScript.instance._controlType == CharacterControllerScript.ControlType.SWIPE)
+        if(CharacterControllerScript.instance._controlType == CharacterControllerScript.ControlType.Swipe)
         {
             PlayerPrefs.SetInt("control", 0);
         }else
