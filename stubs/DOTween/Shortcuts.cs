@@ -52,18 +52,12 @@ namespace DG.Tweening
                 return k => image.fillAmount = Lerp.Float(from, endValue, k);
             });
 
-        public static Tweener DOFade(this Image image, float endValue, float duration)
-            => new Tweener(image, duration, () =>
+        /// <summary>Fades an Image or a Text to the given alpha.</summary>
+        public static Tweener DOFade(this Graphic graphic, float endValue, float duration)
+            => new Tweener(graphic, duration, () =>
             {
-                var from = image.color;
-                return k => image.color = Lerp.Colour(from, new Color(from.r, from.g, from.b, endValue), k);
-            });
-
-        public static Tweener DOFade(this Text text, float endValue, float duration)
-            => new Tweener(text, duration, () =>
-            {
-                var from = text.color;
-                return k => text.color = Lerp.Colour(from, new Color(from.r, from.g, from.b, endValue), k);
+                var from = graphic.color;
+                return k => graphic.color = Lerp.Colour(from, new Color(from.r, from.g, from.b, endValue), k);
             });
 
         public static Tweener DOColor(this SpriteRenderer renderer, Color endValue, float duration)
