@@ -15,8 +15,9 @@ public static class Program
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         using var server = new GameServicesServer(IE_DataServices.s_RegisterKey, IE_DataServices.s_LoginKey, IE_DataServices.s_LevelDataKey);
-        IE_DataServices.s_ApiUri = server.ApiUri;
-        Console.WriteLine("game-services stand-in at " + server.ApiUri);
+        // GAME_API points the game at another address, e.g. a closed port to play offline.
+        IE_DataServices.s_ApiUri = Environment.GetEnvironmentVariable("GAME_API") ?? server.ApiUri;
+        Console.WriteLine("game-services stand-in at " + server.ApiUri + ", game uses " + IE_DataServices.s_ApiUri);
         var scene = GameScene.Build();
         scene.paced = true;
         Host.Load();
