@@ -46,6 +46,22 @@ public class RuleTests
     }
 
     [Fact]
+    public void TheArrowsMarkerKeepsThePlayerOutOfTheRainForFiveSeconds()
+    {
+        var s = Play.Start(level: 4, control: 1);
+        for (int i = 0; i < 3; i++) s.Tap(1000, 1000);
+        s.Until(() => Play.Player.isInSafeZone);
+        s.Wait(0.6f);
+        Assert.Equal(4.5f, s.At().x, 3);
+        s.Until(() => s.arrowRain.isPlaying);
+        s.Until(() => !s.arrowRain.isPlaying);
+        Assert.False(Play.Panel("gameOverPanel").activeSelf);
+        s.Until(() => !Play.Player.isInSafeZone);
+        Assert.Equal(2.25f, s.At().x, 3);
+        Assert.Equal(Lane.RightBorder, Play.Player.lane);
+    }
+
+    [Fact]
     public void PoolIdsMapToTheirPoolsAndAFullPoolGrows()
     {
         Play.Start(press: false);
