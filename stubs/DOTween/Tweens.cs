@@ -112,18 +112,18 @@ namespace DG.Tweening
 
         public static Sequence Sequence() => new Sequence();
 
-        /// <summary>Kills the tweens whose target is the given object; with complete they first jump to their end.</summary>
+        /// <summary>Kills the tweens whose target is the given object; the game only kills without completing.</summary>
         public static int Kill(object target, bool complete = false)
         {
             var matched = running.Where(t => ReferenceEquals(t.target, target)).ToList();
-            foreach (var tween in matched) tween.Kill(complete);
+            foreach (var tween in matched) tween.Kill();
             return matched.Count;
         }
 
-        public static int KillAll(bool complete = false)
+        public static int KillAll()
         {
             var all = running.ToList();
-            foreach (var tween in all) tween.Kill(complete);
+            foreach (var tween in all) tween.Kill();
             return all.Count;
         }
     }
@@ -155,10 +155,9 @@ namespace DG.Tweening
             return sequence;
         }
 
-        public static void Kill(this Tween tween, bool complete = false)
+        public static void Kill(this Tween tween)
         {
             if (tween == null || tween.killed) return;
-            if (complete && tween.loops >= 0) tween.Advance(tween.duration);
             tween.killed = true;
             DOTween.Remove(tween);
         }

@@ -47,12 +47,13 @@ namespace UnityEngine
             var go = obj as GameObject ?? (obj as Component)?.gameObject;
             if (go == null) return;
             if (go.activeInHierarchy) Host.Deactivated(go);
-            go.transform.SetParent(null);
             foreach (var t in go.transform.Hierarchy())
             {
                 t.gameObject.destroyed = true;
                 foreach (var c in t.gameObject.components) c.destroyed = true;
             }
+            // Marked first, so leaving its parent cannot wake it again.
+            go.transform.SetParent(null);
         }
     }
 
