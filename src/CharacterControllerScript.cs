@@ -20,7 +20,7 @@ public class CharacterControllerScript : MonoBehaviour
 	[SerializeField] private float stopY = 5f;
 	[SerializeField] public List<float> positions;
 	[SerializeField] public bool isInSafeZone;
-	[SerializeField] public Lane lane = Lane.Middle;
+	[SerializeField] public Lane lane = Lane.MiddleLeft;
 	private Vector2 dir = Vector2.zero;
 	[SerializeField] public bool inBooster;
 
@@ -71,8 +71,6 @@ public class CharacterControllerScript : MonoBehaviour
 		// Five lanes are centred on x = 0, one lane width apart; with a width of 1.5, positions
 		// holds -3, -1.5, 0, 1.5, 3.
 		moveAmount = LaneScript.instance.GetLaneWidth();
-		// The player starts one lane left of centre, but lane still reads Middle, so targetPos and
-		// lane are offset by one lane from the start.
 		targetPos = -moveAmount;
 		fireButton.onClick.AddListener(() =>
 		{
