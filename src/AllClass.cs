@@ -48,8 +48,8 @@ public class NetworkProxy
 			headers.Add ("eduKey", IE_DataServices.s_EduKey);
 		}
 
-		// requestCount is a field and is not cleared at the start of a call, so after a 200 the
-		// count carries over to later calls on the same instance.
+		// requestCount is a field; each status that ends the call clears it for the next call on
+		// the same instance.
 		WWW jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey, "?", parameters)), null, headers);
 		requestCount++;
 
@@ -82,6 +82,7 @@ public class NetworkProxy
 						{
 							// Congrats
 							retryDelay = 1;
+							requestCount = 0;
 							jsonResponse = decodedJsonRequest;
 							isDone = true;
 						}
@@ -105,12 +106,10 @@ public class NetworkProxy
 							if (requestCount >= 5)
 							{
 								isDone = true;			
-								// With doReload set, requestCount is left at its value, so the
-								// next call on this instance that hits 420 gives up after a single
-								// wait.
 								if(doReload)
 								{	
 									retryDelay = 1;
+									requestCount = 0;
 								}
 								else
 								{
@@ -127,9 +126,7 @@ public class NetworkProxy
 								retryDelay += retryDelay;
 								decodedJsonRequest = null;
 								Debug.Log ("Retrying Request!");
-								// Not the same URL as the first attempt: the query here starts
-								// with "?ed=" before the parameters.
-								jsonRequest = new WWW(System.Uri.EscapeUriString(string.Concat(apiUri, apiKey, "?ed=", parameters)), null, headers);
+								jsonRequest = new WWW(System.Uri.EscapeUriString(string.Concat(apiUri, apiKey, "?", parameters)), null, headers);
 								isDone = false;
 								requestCount++;							
 							}
@@ -225,6 +222,7 @@ public class NetworkProxy
 						{
 							// Congrats
 							retryDelay = 1;
+							requestCount = 0;
 							jsonResponse = decodedJsonRequest;		
 							Debug.Log (jsonResponse);
 							isDone = true;
@@ -244,7 +242,7 @@ public class NetworkProxy
 							// Queue Limit Error Retry
 							yield return new WaitForSeconds (retryDelay);
 							// Here doReload loads the MainMenu scene once five attempts are used
-							// up, and requestCount is not reset.
+							// up.
 							if (requestCount >= 5)
 							{
 								if(doReload)
@@ -252,6 +250,7 @@ public class NetworkProxy
 									Debug.Log ("Request count exceeded! Reloading App...");	
 									UnityEngine.SceneManagement.SceneManager.LoadScene ("MainMenu");
 									retryDelay = 1;
+									requestCount = 0;
 									isDone = true;
 								}
 								else
@@ -268,9 +267,7 @@ public class NetworkProxy
 								retryDelay += retryDelay;
 								decodedJsonRequest = null;
 								Debug.Log ("Retrying Request!");
-								// Retry attempts are built from the form itself and pass no
-								// headers, so the eduKey header is not sent on retries.
-								jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form);
+								jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form.data, headers);
 								isDone = false;
 								requestCount++;							
 							}
@@ -556,9 +553,9 @@ public class ObjectPooler : MonoBehaviour
 			firstArrow = false;
 		} else 
 		{
-			// The int overload of Random.Range excludes the upper bound, so lanes are -2 to 1 ×
+			// The int overload of Random.Range excludes the upper bound, so lanes are -2 to 2 ×
 			// moveAmount.
-			arrow.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 2) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
+			arrow.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 3) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
 		}
 		// The target is 3 units below the player's height at launch, not at arrival.
 		float arrowInt = player.transform.position.y - 3;
@@ -574,7 +571,7 @@ public class ObjectPooler : MonoBehaviour
 		skull.SetActive (true);
 		yield return new WaitForSeconds (2f);
 		meteor.SetActive (false);
-		meteor.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 2) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
+		meteor.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 3) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
 		float arrowInt = player.transform.position.y - 3;
 		meteor.SetActive (true);
 		meteor.transform.DOMoveY (arrowInt, 3.0f, false).OnComplete (() => {

@@ -72,7 +72,6 @@ public class IE_DataServices : MonoBehaviour
         {
             instance = this;
         }
-        SaveGame.Clear();
         if (SaveGame.Exists(s_PP_GameName))
         {
             i_PlayerID = SaveGame.Load<int>(s_PP_GameName + s_PP_PlayerID, -1);
@@ -113,6 +112,7 @@ public class IE_DataServices : MonoBehaviour
         {
             LevelPassData l = new LevelPassData(levelID, fail);
             _LevelFailData.Add(l);
+            SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
         }
         else
         {
@@ -139,6 +139,7 @@ public class IE_DataServices : MonoBehaviour
         {
             LevelPassData l = new LevelPassData(levelID, fail);
             _LevelFailData.Add(l);
+            SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
         }
         yield return StartCoroutine(CO_InternetCheck());
 
@@ -150,7 +151,7 @@ public class IE_DataServices : MonoBehaviour
                 int statCount = 1;
                 for (int i = 1; i < _LevelFailData.Count; i++)
                 {
-                    if (passData.levelID == _LevelFailData[i].levelID)
+                    if (passData.levelID == _LevelFailData[i].levelID && passData.b_Fail == _LevelFailData[i].b_Fail)
                     {
                         statCount++;
                     }
@@ -244,7 +245,8 @@ public class IE_DataServices : MonoBehaviour
             yield return null;
 
         RegisterData data = JsonUtility.FromJson<RegisterData>(nP.GetJsonResponse());
-        int.TryParse(data.e, out i_PlayerID);
+        if (!int.TryParse(data.e, out i_PlayerID))
+            i_PlayerID = -1;
         if (i_PlayerID < 0)
         {
             Debug.LogError("Player ID Couldnt be Parsed!");

@@ -255,6 +255,10 @@ public class JobTests
         Host.Quit();
         var log = SaveGame.Load(IE_DataServices.s_PP_GameName + IE_DataServices.s_PP_LogData, new List<IE_DataServices.LogData>());
         Assert.Equal(id, Assert.Single(log).pID);
+        s = Play.Start(fresh: false, press: false);
+        Assert.Equal(id, IE_DataServices.instance.i_PlayerID);
+        s.Until(() => Play.Served("/" + IE_DataServices.s_LoginKey + " a=5&b=" + id + "&"), 1);
+        Assert.False(Play.Served("/" + IE_DataServices.s_RegisterKey + " "));
     }
 
     [Fact]

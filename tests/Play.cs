@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -57,14 +58,15 @@ static class Play
     public static void GameOver() => Player.StartCoroutine(GameManager.instance.GameOver());
 }
 
-/// <summary>A test's own HTTP responder that answers every request with one status.</summary>
+/// <summary>A test's own HTTP responder that answers the requests with the given statuses in turn, the last one from then on.</summary>
 sealed class Responder : IDisposable
 {
     readonly HttpListener listener = new HttpListener();
-    public int requests;
+    /// <summary>Each request served, as method, path with query, and its eduKey header.</summary>
+    public readonly ConcurrentQueue<string> requests = new ConcurrentQueue<string>();
     public readonly string uri;
 
-    public Responder(int status)
+    public Responder(params int[] statuses)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -78,8 +80,8 @@ sealed class Responder : IDisposable
             while (listener.IsListening)
             {
                 var context = await listener.GetContextAsync();
-                requests++;
-                context.Response.StatusCode = status;
+                context.Response.StatusCode = statuses[Math.Min(requests.Count, statuses.Length - 1)];
+                requests.Enqueue($"{context.Request.HttpMethod} {context.Request.RawUrl} {context.Request.Headers["eduKey"]}");
                 context.Response.Close();
             }
         });

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using AppodealAds.Unity.Api;
 using BayatGames.SaveGameFree;
 using UnityEngine;
@@ -141,7 +142,7 @@ public class RuleTests
     }
 
     [Fact]
-    public void NetworkProxyGivesNullOn403RetriesA420FiveTimesAndSendsNothingWithoutAKey()
+    public void NetworkProxyGivesNullOn403RetriesA420FiveTimesWithTheSameRequestAndSendsNothingWithoutAKey()
     {
         var s = Play.Start(press: false);
         IE_DataServices.instance.gameObject.SetActive(false);
@@ -154,15 +155,19 @@ public class RuleTests
             Assert.Null(np.GetJsonResponse());
             Assert.True(Play.Logged("Logging out due to 403"));
         }
-        using (var busy = new Responder(420))
+        string sent = "GET /ping?a=5 " + IE_DataServices.s_EduKey;
+        using (var busy = new Responder(200, 420))
         {
             IE_DataServices.s_ApiUri = busy.uri;
             var np = new NetworkProxy();
+            GameManager.instance.StartCoroutine(np.GetResponseFromRequest("ping", "a=5"));
+            s.Until(() => np.isDone, 1);
+            s.Frames(1);
             float start = Time.time;
-            GameManager.instance.StartCoroutine(np.GetResponseFromRequest("ping", ""));
+            GameManager.instance.StartCoroutine(np.GetResponseFromRequest("ping", "a=5"));
             s.Until(() => np.isDone, 32);
             Assert.InRange(Time.time - start, 31, 31.2f);
-            Assert.Equal(5, busy.requests);
+            Assert.Equal(Enumerable.Repeat(sent, 6), busy.requests);
             Assert.Null(np.GetJsonResponse());
 
             string key = IE_DataServices.s_EduKey;
@@ -174,12 +179,22 @@ public class RuleTests
                 s.Wait(1);
                 Assert.False(none.isDone);
                 Assert.Null(none.GetJsonResponse());
-                Assert.Equal(5, busy.requests);
+                Assert.Equal(6, busy.requests.Count);
             }
             finally
             {
                 IE_DataServices.s_EduKey = key;
             }
+        }
+        using (var busy = new Responder(420, 200))
+        {
+            IE_DataServices.s_ApiUri = busy.uri;
+            var post = new NetworkProxy();
+            var form = new WWWForm();
+            form.AddField("a", "5");
+            GameManager.instance.StartCoroutine(post.RequestWithPost("ping", form, false));
+            s.Until(() => post.isDone, 2);
+            Assert.Equal(Enumerable.Repeat("POST /ping " + IE_DataServices.s_EduKey, 2), busy.requests);
         }
     }
 

@@ -27,8 +27,6 @@ namespace UnityEngine
             Send(url, postData, headers);
         }
 
-        public WWW(string url, WWWForm form) : this(url, form.data, null) { }
-
         public bool isDone => done;
         public string text => body;
         public Dictionary<string, string> responseHeaders => headers;
