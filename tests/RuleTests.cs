@@ -162,6 +162,7 @@ public class RuleTests
             var np = new NetworkProxy();
             GameManager.instance.StartCoroutine(np.GetResponseFromRequest("ping", "a=5"));
             s.Until(() => np.isDone, 1);
+            // The first call's coroutine ends on the next frame; reused earlier, it would see the new call's isDone.
             s.Frames(1);
             float start = Time.time;
             GameManager.instance.StartCoroutine(np.GetResponseFromRequest("ping", "a=5"));
