@@ -27,14 +27,14 @@ public class NetworkProxy
 	/// GET request built as apiUri + apiKey + "?" + parameters; ends with isDone true and
 	/// jsonResponse set, or exits early with isDone still false.
 	/// </summary>
-	public System.Collections.IEnumerator GetResponseFromRequest (string apiKey, string parameters, bool doReload = false)
+	public IEnumerator GetResponseFromRequest (string apiKey, string parameters, bool doReload = false)
 	{
 		isDone = false;
 		jsonResponse = null;
 		decodedJsonRequest = null;
 		apiUri = IE_DataServices.s_ApiUri;
 
-		System.Collections.Generic.Dictionary<string, string> headers = new System.Collections.Generic.Dictionary<string, string> ();
+		Dictionary<string, string> headers = new Dictionary<string, string> ();
 
 		// Without a key no request is sent and isDone stays false, so GetJsonResponse returns
 		// null.
@@ -50,7 +50,7 @@ public class NetworkProxy
 
 		// requestCount is a field; each status that ends the call clears it for the next call on
 		// the same instance.
-		WWW jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey, "?", parameters)), null, headers);
+		WWW jsonRequest = new WWW (Uri.EscapeUriString (string.Concat (apiUri, apiKey, "?", parameters)), null, headers);
 		requestCount++;
 
 		while (!isDone) 
@@ -66,7 +66,7 @@ public class NetworkProxy
 						// attempt's body is read.
 						decodedJsonRequest = jsonRequest.text;
 					}
-					catch (System.Exception e)
+					catch (Exception e)
 					{
 						Debug.Log ("COULDNT DECODE RESPONSE! Reason: " + e);
 					}
@@ -126,7 +126,7 @@ public class NetworkProxy
 								retryDelay += retryDelay;
 								decodedJsonRequest = null;
 								Debug.Log ("Retrying Request!");
-								jsonRequest = new WWW(System.Uri.EscapeUriString(string.Concat(apiUri, apiKey, "?", parameters)), null, headers);
+								jsonRequest = new WWW(Uri.EscapeUriString(string.Concat(apiUri, apiKey, "?", parameters)), null, headers);
 								isDone = false;
 								requestCount++;							
 							}
@@ -175,14 +175,14 @@ public class NetworkProxy
 	/// POST variant of GetResponseFromRequest with the same status handling; the form body is sent
 	/// with the eduKey header.
 	/// </summary>
-	public System.Collections.IEnumerator RequestWithPost (string apiKey, WWWForm form, bool doReload)
+	public IEnumerator RequestWithPost (string apiKey, WWWForm form, bool doReload)
 	{
 		isDone = false;
 		jsonResponse = null;
 		decodedJsonRequest = null;
 		apiUri = IE_DataServices.s_ApiUri;
 
-		System.Collections.Generic.Dictionary<string, string> headers = new System.Collections.Generic.Dictionary<string, string> ();
+		Dictionary<string, string> headers = new Dictionary<string, string> ();
 
 		if (string.IsNullOrEmpty (IE_DataServices.s_EduKey)) 
 		{
@@ -194,7 +194,7 @@ public class NetworkProxy
 			headers.Add ("eduKey", IE_DataServices.s_EduKey);
 		}
 
-		WWW jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form.data, headers);
+		WWW jsonRequest = new WWW (Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form.data, headers);
 		requestCount++;
 
 		while (!isDone) 
@@ -208,7 +208,7 @@ public class NetworkProxy
 					{
 						decodedJsonRequest = jsonRequest.text;
 					}
-					catch (System.Exception e)
+					catch (Exception e)
 					{
 						Debug.Log ("COULDNT DECODE RESPONSE! Reason: " + e);
 					}
@@ -248,7 +248,7 @@ public class NetworkProxy
 								if(doReload)
 								{
 									Debug.Log ("Request count exceeded! Reloading App...");	
-									UnityEngine.SceneManagement.SceneManager.LoadScene ("MainMenu");
+									SceneManager.LoadScene ("MainMenu");
 									retryDelay = 1;
 									requestCount = 0;
 									isDone = true;
@@ -267,7 +267,7 @@ public class NetworkProxy
 								retryDelay += retryDelay;
 								decodedJsonRequest = null;
 								Debug.Log ("Retrying Request!");
-								jsonRequest = new WWW (System.Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form.data, headers);
+								jsonRequest = new WWW (Uri.EscapeUriString (string.Concat (apiUri, apiKey)), form.data, headers);
 								isDone = false;
 								requestCount++;							
 							}
