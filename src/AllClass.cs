@@ -595,7 +595,7 @@ public class ObjectPooler : MonoBehaviour
 			}
 		}
 
-		GameObject temp = Instantiate(elements[id - 1][0]) as GameObject;
+		GameObject temp = Instantiate(elements[id - 1][0]);
 		elements[id - 1].Add (temp);
 		temp.SetActive (true);
 		return temp;

@@ -360,7 +360,7 @@ public class CharacterControllerScript : MonoBehaviour
 		// While a booster runs, BoosterImp owns the bar, so only the sparkle plays here.
 		if (!inBooster)
 		{
-			fireBarImage.DOFillAmount((float)fireballNumber / 10f, .5f);
+			fireBarImage.DOFillAmount(fireballNumber / 10f, .5f);
 		}
 		sparkleSystem.Play();
 	}
@@ -376,7 +376,7 @@ public class CharacterControllerScript : MonoBehaviour
 			fireBarImage.fillAmount = 1 - boosterParticleSystem.time / time;
 			yield return null;
 		}
-		fireBarImage.fillAmount = (float)fireballNumber / 10f;
+		fireBarImage.fillAmount = fireballNumber / 10f;
 		inBooster = false;
 	}
 
