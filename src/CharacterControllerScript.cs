@@ -136,9 +136,9 @@ public class CharacterControllerScript : MonoBehaviour
 				}
 				if (Input.GetMouseButtonDown(0))
 				{
-					Vector3 tt = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-					fpx = tt.x;
-					lpx = tt.x;
+					Vector3 touchPos = Camera.main.ScreenToWorldPoint(Input.mousePosition);
+					fpx = touchPos.x;
+					lpx = touchPos.x;
 					startPos = transform.position;
 					tmpTime = Time.time;
 					isSwiped = false;
@@ -146,8 +146,7 @@ public class CharacterControllerScript : MonoBehaviour
 				}
 				else if (Input.GetMouseButton(0))
 				{
-					Vector3 t = Camera.main.ScreenToWorldPoint(Input.mousePosition);
-					lpx = t.x;
+					lpx = Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
 					// The drag moves the player by the same world distance as the finger, clamped
 					// to the outer lanes at ±2 lane widths.
 					float tx = startPos.x + (lpx - fpx);

@@ -122,12 +122,11 @@ public class IE_DataServices : MonoBehaviour
 
     void VO_SendLevelFail(LevelPassData data, int count)
     {
-        DateTime d = DateTime.Now;
         string desc = data.b_Fail ? "LevelFail: " + data.levelID : "LevelSuccess: " + data.levelID;
         int c = count;
         if (!data.b_Fail)
             c = 1;
-        string parameters = "a=" + s_GameID + "&b=" + i_PlayerID + "&c=" + ReturnDate(d) + "&d=" + desc + "&e=" + c;
+        string parameters = "a=" + s_GameID + "&b=" + i_PlayerID + "&c=" + ReturnDate(DateTime.Now) + "&d=" + desc + "&e=" + c;
         NetworkProxy np = new NetworkProxy();
         StartCoroutine(np.GetResponseFromRequest(s_LevelDataKey, parameters));
     }
@@ -263,20 +262,16 @@ public class IE_DataServices : MonoBehaviour
 
     }
 
-    IEnumerator CO_PollLogins(int Ccount)
+    IEnumerator CO_PollLogins(int cCount)
     {
         float timeCounter = 0;
-        int cCount = Ccount;
         int dTime = 0;
 
         while (true)
         {
             yield return StartCoroutine(CO_InternetCheck());
-            DateTime time = DateTime.Now;
 
-            int pID = i_PlayerID;
-
-            LogData logData = new LogData(ReturnDate(time), pID, cCount, dTime);
+            LogData logData = new LogData(ReturnDate(DateTime.Now), i_PlayerID, cCount, dTime);
             cCount = 0;
             dTime = i_IntervalTime;
 
@@ -346,9 +341,7 @@ public class IE_DataServices : MonoBehaviour
 
     private void OnApplicationQuit()
     {
-        float fTime = Time.time - f_LastStepTime;
-
-        LogData logData = new LogData(ReturnDate(DateTime.Now), i_PlayerID, 0, (int)fTime);
+        LogData logData = new LogData(ReturnDate(DateTime.Now), i_PlayerID, 0, (int)(Time.time - f_LastStepTime));
 
         _LogData.Add(logData);
         SaveGame.Save(s_PP_GameName + s_PP_LogData, _LogData);

@@ -185,8 +185,7 @@ public class LevelManager : MonoBehaviour
        
         foreach (LevelData.LevelElement element in _levelData.levels[index].elements)
         {
-            GameObject _element;
-            _element = ObjectPooler.instance.GetPooledObject(element.id);
+            GameObject _element = ObjectPooler.instance.GetPooledObject(element.id);
             ElementScript elementScript = _element.GetComponent<ElementScript>();
             elementScript._obstacleType = (ObstacleType)element.id;
             elementScript.lane = element._lane;
