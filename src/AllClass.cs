@@ -558,9 +558,9 @@ public class ObjectPooler : MonoBehaviour
 			arrow.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 3) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
 		}
 		// The target is 3 units below the player's height at launch, not at arrival.
-		float arrowInt = player.transform.position.y - 3;
+		float targetY = player.transform.position.y - 3;
 		arrow.SetActive (true);
-		arrow.transform.DOMoveY (arrowInt, 3.0f, false).OnComplete (() => {
+		arrow.transform.DOMoveY (targetY, 3.0f, false).OnComplete (() => {
 			arrow.SetActive(false);
 		});
 		skull.SetActive (false);
@@ -572,9 +572,9 @@ public class ObjectPooler : MonoBehaviour
 		yield return new WaitForSeconds (2f);
 		meteor.SetActive (false);
 		meteor.transform.position = new Vector2 (UnityEngine.Random.Range (-2, 3) * CharacterControllerScript.instance.moveAmount, player.transform.position.y + CharacterControllerScript.instance.speed * 3);
-		float arrowInt = player.transform.position.y - 3;
+		float targetY = player.transform.position.y - 3;
 		meteor.SetActive (true);
-		meteor.transform.DOMoveY (arrowInt, 3.0f, false).OnComplete (() => {
+		meteor.transform.DOMoveY (targetY, 3.0f, false).OnComplete (() => {
 			meteor.SetActive(false);
 		});
 		skull.SetActive (false);
@@ -595,9 +595,9 @@ public class ObjectPooler : MonoBehaviour
 			}
 		}
 
-		GameObject temp = Instantiate(elements[id - 1][0]);
-		elements[id - 1].Add (temp);
-		temp.SetActive (true);
-		return temp;
+		GameObject newItem = Instantiate(elements[id - 1][0]);
+		elements[id - 1].Add (newItem);
+		newItem.SetActive (true);
+		return newItem;
 	}
 }

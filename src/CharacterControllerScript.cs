@@ -185,18 +185,18 @@ public class CharacterControllerScript : MonoBehaviour
 			{
 				if (Input.GetMouseButtonDown(0))
 				{
-					float tmp = Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
+					float tapX = Camera.main.ScreenToWorldPoint(Input.mousePosition).x;
 
 
-					float tx = Camera.main.ScreenToWorldPoint(Input.mousePosition).x - transform.position.x;
+					float tx = tapX - transform.position.x;
 
-					float tp = Camera.main.ScreenToViewportPoint(Input.mousePosition).y;
+					float viewportY = Camera.main.ScreenToViewportPoint(Input.mousePosition).y;
 					// Taps in the bottom 15% of the viewport are ignored unless they land more
 					// than 1 unit from centre, which keeps the fire button area free. Taps in the
 					// top 11% are also ignored.
-					if (tp > .15f || Math.Abs(tmp) > 1)
+					if (viewportY > .15f || Math.Abs(tapX) > 1)
 					{
-						if (tp < .89f)
+						if (viewportY < .89f)
 						{
 							// Only taps more than half a unit to the side of the player change
 							// lane.

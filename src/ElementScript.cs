@@ -15,7 +15,7 @@ public class ElementScript : MonoBehaviour
    {
        if(isMoving == 1)
        {
-           int tmp = random[Random.Range(0, random.Length)];
+           int sway = random[Random.Range(0, random.Length)];
            mySequence.Kill();
            // The element first snaps back to its lane centre, then loops forever between there and
            // one lane inward.
@@ -28,9 +28,9 @@ public class ElementScript : MonoBehaviour
            }
            else if(lane == CharacterControllerScript.Lane.Middle)
            {
-               // In the middle lane, tmp picks at random whether the element drifts one lane right
+               // In the middle lane, sway picks at random whether the element sways one lane right
                // (2) or left (4).
-               mySequence.Append(transform.DOMoveX(((int)lane-tmp) * CharacterControllerScript.instance.moveAmount, 1)).Append(transform.DOMoveX(((int)lane-3) * CharacterControllerScript.instance.moveAmount, 1));
+               mySequence.Append(transform.DOMoveX(((int)lane-sway) * CharacterControllerScript.instance.moveAmount, 1)).Append(transform.DOMoveX(((int)lane-3) * CharacterControllerScript.instance.moveAmount, 1));
            }
            else
            {

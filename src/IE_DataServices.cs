@@ -237,13 +237,13 @@ public class IE_DataServices : MonoBehaviour
 #endif
         string parameters = "a=" + s_GameID + "&b=" + SystemInfo.deviceUniqueIdentifier + "&c=" + SystemInfo.deviceModel + " " + SystemInfo.operatingSystem + "&d=" + deviceType;
 
-        NetworkProxy nP = new NetworkProxy();
-        StartCoroutine(nP.GetResponseFromRequest(s_RegisterKey, parameters));
+        NetworkProxy np = new NetworkProxy();
+        StartCoroutine(np.GetResponseFromRequest(s_RegisterKey, parameters));
 
-        while (nP.GetJsonResponse() == null)
+        while (np.GetJsonResponse() == null)
             yield return null;
 
-        RegisterData data = JsonUtility.FromJson<RegisterData>(nP.GetJsonResponse());
+        RegisterData data = JsonUtility.FromJson<RegisterData>(np.GetJsonResponse());
         if (!int.TryParse(data.e, out i_PlayerID))
             i_PlayerID = -1;
         if (i_PlayerID < 0)
@@ -352,10 +352,10 @@ public class IE_DataServices : MonoBehaviour
         public int levelID;
         public bool b_Fail;
 
-        public LevelPassData(int id, bool b)
+        public LevelPassData(int id, bool fail)
         {
             levelID = id;
-            b_Fail = b;
+            b_Fail = fail;
         }
     }
 }

@@ -177,8 +177,8 @@ public class LevelManager : MonoBehaviour
         }
            
 
-        GameObject levelPrefab = new GameObject("LevelParent" + index); 
-        levelPrefab.transform.position = new Vector3(0, lastObjPosY);
+        GameObject levelParent = new GameObject("LevelParent" + index); 
+        levelParent.transform.position = new Vector3(0, lastObjPosY);
         // Levels stack end to end: one at y=0 with height 40 puts the next at y=40.
         lastObjPosY += level.heigt;
         levelHeightTmp = level.heigt;
@@ -193,14 +193,14 @@ public class LevelManager : MonoBehaviour
             
             // Lane value minus 3 gives the x offset in moveAmount steps, so lane 3 sits at x=0 and
             // lane 1 at -2*moveAmount.
-            _element.transform.position = new Vector3(((int)element._lane - 3) * CharacterControllerScript.instance.moveAmount, levelPrefab.transform.position.y + element.yPos);
+            _element.transform.position = new Vector3(((int)element._lane - 3) * CharacterControllerScript.instance.moveAmount, levelParent.transform.position.y + element.yPos);
             elementScript.MoveElement();
             // Parented after positioning, so the world positions set above are kept.
-            _element.transform.SetParent(levelPrefab.transform);
+            _element.transform.SetParent(levelParent.transform);
         }
        
-        levels.Add(levelPrefab);
-        return levelPrefab;
+        levels.Add(levelParent);
+        return levelParent;
     }
 
     /// <summary>
