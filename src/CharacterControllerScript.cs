@@ -227,7 +227,7 @@ public class CharacterControllerScript : MonoBehaviour
 				targetPos = targetPos - moveAmount;
 				_tween = transform.DORotate(new Vector3(-5, 11.8f, 10), animTime / 2).OnComplete(() =>
 				{
-					transform.DORotate(new Vector3(0, 0, 0), animTime / 2);
+					transform.DORotate(Vector3.zero, animTime / 2);
 				});
 				transform.DOLocalMoveX(targetPos, animTime).SetEase(_ease);
 				lane--;
@@ -244,7 +244,7 @@ public class CharacterControllerScript : MonoBehaviour
 					targetPos = targetPos + moveAmount;
 					_tween = transform.DORotate(new Vector3(5, 11.8f, -10), animTime / 2).OnComplete(() =>
 					{
-						transform.DORotate(new Vector3(0, 0, 0), animTime / 2);
+						transform.DORotate(Vector3.zero, animTime / 2);
 					});
 					transform.DOLocalMoveX(targetPos, animTime).SetEase(_ease);
 					lane++;

@@ -229,7 +229,7 @@ public class GameManager : MonoBehaviour
         if (!AdManager.instance.canShowRewardedVideo() ||  Level < 7 ||  LevelManager.instance.GetLevelCompletedPercentage() < 30f)
         {
             circle.transform.parent.gameObject.SetActive(false);
-            tryAgain.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+            tryAgain.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
        
         CharacterControllerScript.instance.speed = 0f;
@@ -336,7 +336,7 @@ public class GameManager : MonoBehaviour
         if (secondChanceUsed)
         {
             circle.transform.parent.gameObject.SetActive(false);
-            tryAgain.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, 0);
+            tryAgain.GetComponent<RectTransform>().anchoredPosition = Vector2.zero;
         }
         else
         {

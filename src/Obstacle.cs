@@ -76,7 +76,7 @@ public class Obstacle : MonoBehaviour
 
     void ResetObstacle()
     {
-        _spriteRenderer.color = new Color(1, 1, 1, 1);
+        _spriteRenderer.color = Color.white;
         _collider2D.enabled = true;
     }
 
