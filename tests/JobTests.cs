@@ -7,11 +7,11 @@ using UnityEngine.UI;
 using Xunit;
 using Lane = CharacterControllerScript.Lane;
 
-/// <summary>One test a job, J1 to J18.</summary>
+/// <summary>One test for each thing the game does.</summary>
 public class JobTests
 {
     [Fact]
-    public void J01_StartHidesSplashAndClimbsWithCameraAndBackgrounds()
+    public void StartHidesSplashAndClimbsWithCameraAndBackgrounds()
     {
         var s = Play.Start(press: false);
         s.Wait(1);
@@ -27,7 +27,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J02_LevelsBuildAheadLevelUpAndHideTheLeftLevel()
+    public void LevelsBuildAheadLevelUpAndHideTheLeftLevel()
     {
         var s = Play.Start();
         s.Until(() => IE_DataServices.instance.i_PlayerID > 0);
@@ -54,7 +54,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J03_TapRightOfThePlayerMovesOneLaneInHalfASecond()
+    public void TapRightOfThePlayerMovesOneLaneInHalfASecond()
     {
         var s = Play.Start(control: 1);
         s.Tap(900, 1000);
@@ -64,7 +64,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J04_DragMovesThePlayerWithTheFinger()
+    public void DragMovesThePlayerWithTheFinger()
     {
         var s = Play.Start();
         s.Drag(540, 800, 756, 800);
@@ -72,7 +72,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J05_FireballKillsTheObstacleItHitsAndBigOnesSpanTheScreen()
+    public void FireballKillsTheObstacleItHitsAndBigOnesSpanTheScreen()
     {
         var s = Play.Start(control: 1);
         s.Tap(100, 1000);
@@ -100,7 +100,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J06_PickupsGiveFireballsBoostAndGold()
+    public void PickupsGiveFireballsBoostAndGold()
     {
         var s = Play.Start();
         s.Until(() => s.At().y > 17);
@@ -119,7 +119,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_ArrowAndMeteorFallAndRainEndsTheRun()
+    public void ArrowAndMeteorFallAndRainEndsTheRun()
     {
         var s = Play.Start(level: 3);
         s.Until(() => s.arrow.activeSelf);
@@ -140,7 +140,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J08_GameOverReportsStopsAndDrainsTheSecondChanceCircle()
+    public void GameOverReportsStopsAndDrainsTheSecondChanceCircle()
     {
         var s = Play.Start(level: 7);
         s.Until(() => Play.Panel("gameOverPanel").activeSelf);
@@ -157,7 +157,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J09_TryAgainRebuildsTheLevelFromTheStart()
+    public void TryAgainRebuildsTheLevelFromTheStart()
     {
         var s = Play.Start(control: 1);
         s.Tap(100, 1000);
@@ -176,7 +176,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_WatchingTheAdGivesASecondChance()
+    public void WatchingTheAdGivesASecondChance()
     {
         var s = Play.Start(level: 7);
         s.Until(() => Play.Panel("gameOverPanel").activeSelf);
@@ -189,7 +189,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11_SettingsAreAppliedSavedAndRestoredAtTheNextStart()
+    public void SettingsAreAppliedSavedAndRestoredAtTheNextStart()
     {
         var s = Play.Start();
         Assert.True(s.Press("settings"));
@@ -211,7 +211,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_TutorialStopsForSwipeAndFireThenCountsTheLevelUp()
+    public void TutorialStopsForSwipeAndFireThenCountsTheLevelUp()
     {
         var s = Play.Start(level: 1);
         var steps = Play.Field<List<GameObject>>(Play.Player, "tutorialObjs");
@@ -239,7 +239,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13_AnalyticsRegistersPollsLoginsReportsLevelsAndLogsTheSession()
+    public void AnalyticsRegistersPollsLoginsReportsLevelsAndLogsTheSession()
     {
         var s = Play.Start();
         s.Until(() => IE_DataServices.instance.i_PlayerID > 0);
@@ -262,7 +262,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J14_NetworkProxyGetsAndPostsWithTheKey()
+    public void NetworkProxyGetsAndPostsWithTheKey()
     {
         var s = Play.Start(press: false);
         var get = new NetworkProxy();
@@ -279,7 +279,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_AdManagerShowsAndHidesBannersAndResumes()
+    public void AdManagerShowsAndHidesBannersAndResumes()
     {
         var s = Play.Start(press: false);
         Assert.True(s.Press("banner"));
@@ -298,7 +298,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J16_SaveGameSavesLoadsAndClears()
+    public void SaveGameSavesLoadsAndClears()
     {
         Play.Start(press: false);
         var data = new List<IE_DataServices.LogData> { new IE_DataServices.LogData(20261213, 4, 2, 30) };
@@ -313,7 +313,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J17_FpsCounterShowsALabelEverySecond()
+    public void FpsCounterShowsALabelEverySecond()
     {
         var s = Play.Start(press: false);
         s.Frames(50);
@@ -323,7 +323,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J18_LevelBehaviourCollectsItsChildrensElements()
+    public void LevelBehaviourCollectsItsChildrensElements()
     {
         var s = Play.Start(press: false);
         var collected = Play.Field<List<LevelData.LevelElement>>(s.authoring, "_obstacles");
