@@ -174,7 +174,7 @@ public class GameManager : MonoBehaviour
         levelUpImage.color = new Color(1, 1, 1, 0);
         levelUpText.color = new Color(0, 0, 0, 0);
         // The pass is reported with the level number before it is incremented.
-        IE_DataServices.instance.PVO_SendLevelPass(Level, false);
+        IE_DataServices.instance.PVO_SendLevelResult(Level, false);
         levelUpImage.transform.DOScale(1f, scaleDuration).OnComplete(()=> {
             levelUpText.transform.DORotate(new Vector3(90,0,0),.1f).OnComplete(()=> {
                 LevelIncrease();
@@ -220,7 +220,7 @@ public class GameManager : MonoBehaviour
     /// </summary>
     public IEnumerator GameOver()
     {
-        IE_DataServices.instance.PVO_SendLevelPass(Level, true);
+        IE_DataServices.instance.PVO_SendLevelResult(Level, true);
         isInGame = false;
         isinterrupt = false;
 

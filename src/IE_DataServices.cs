@@ -19,7 +19,7 @@ public class IE_DataServices : MonoBehaviour
     public const string s_PP_PlayerID = "PID";
     public const string s_PP_RegisterDone = "rD";
     public const string s_PP_LogData = "lD";
-    public const string s_PP_LevelFailData = "dg_lfD";
+    public const string s_PP_LevelResultData = "dg_lfD";
 
     [Serializable]
     public class RegisterData
@@ -59,7 +59,7 @@ public class IE_DataServices : MonoBehaviour
     public bool b_InternetAvailable = false;
 
     public List<LogData> _LogData = new List<LogData>();
-    public List<LevelPassData> _LevelFailData = new List<LevelPassData>();
+    public List<LevelResultData> _LevelResultData = new List<LevelResultData>();
 
     // FIELDS
     private bool b_RegisterDone;
@@ -77,7 +77,7 @@ public class IE_DataServices : MonoBehaviour
             i_PlayerID = SaveGame.Load<int>(s_PP_GameName + s_PP_PlayerID, -1);
             b_RegisterDone = SaveGame.Load<bool>(s_PP_GameName + s_PP_RegisterDone, false);
             _LogData = SaveGame.Load<List<LogData>>(s_PP_GameName + s_PP_LogData, new List<LogData>());
-            _LevelFailData = SaveGame.Load<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, new List<LevelPassData>());
+            _LevelResultData = SaveGame.Load<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, new List<LevelResultData>());
         }
         else
         {
@@ -90,7 +90,7 @@ public class IE_DataServices : MonoBehaviour
         }
         else
         {
-            StartCoroutine(CO_SendLevelFail(-1, false));
+            StartCoroutine(CO_SendLevelResults(-1, false));
             VO_StartPolling(1);
         }
     }
@@ -106,21 +106,21 @@ public class IE_DataServices : MonoBehaviour
         StartCoroutine(np.GetResponseFromRequest(s_LoginKey, parameters));
     }
 
-    public void PVO_SendLevelPass(int levelID, bool fail)
+    public void PVO_SendLevelResult(int levelID, bool fail)
     {
         if (!b_RegisterDone)
         {
-            LevelPassData l = new LevelPassData(levelID, fail);
-            _LevelFailData.Add(l);
-            SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
+            LevelResultData l = new LevelResultData(levelID, fail);
+            _LevelResultData.Add(l);
+            SaveGame.Save<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, _LevelResultData);
         }
         else
         {
-            StartCoroutine(CO_SendLevelFail(levelID, fail));
+            StartCoroutine(CO_SendLevelResults(levelID, fail));
         }
     }
 
-    void VO_SendLevelFail(LevelPassData data, int count)
+    void VO_SendLevelResult(LevelResultData data, int count)
     {
         string desc = data.b_Fail ? "LevelFail: " + data.levelID : "LevelSuccess: " + data.levelID;
         int c = count;
@@ -131,40 +131,40 @@ public class IE_DataServices : MonoBehaviour
         StartCoroutine(np.GetResponseFromRequest(s_LevelDataKey, parameters));
     }
 
-    IEnumerator CO_SendLevelFail(int levelID, bool fail)
+    IEnumerator CO_SendLevelResults(int levelID, bool fail)
     {
         // If Level ID is -1, dont include it in the list.
         if (levelID > -1)
         {
-            LevelPassData l = new LevelPassData(levelID, fail);
-            _LevelFailData.Add(l);
-            SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
+            LevelResultData l = new LevelResultData(levelID, fail);
+            _LevelResultData.Add(l);
+            SaveGame.Save<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, _LevelResultData);
         }
         yield return StartCoroutine(CO_InternetCheck());
 
         if (b_InternetAvailable)
         {
-            if (_LevelFailData.Count > 0)
+            if (_LevelResultData.Count > 0)
             {
-                LevelPassData passData = _LevelFailData[0];
+                LevelResultData resultData = _LevelResultData[0];
                 int statCount = 1;
-                for (int i = 1; i < _LevelFailData.Count; i++)
+                for (int i = 1; i < _LevelResultData.Count; i++)
                 {
-                    if (passData.levelID == _LevelFailData[i].levelID && passData.b_Fail == _LevelFailData[i].b_Fail)
+                    if (resultData.levelID == _LevelResultData[i].levelID && resultData.b_Fail == _LevelResultData[i].b_Fail)
                     {
                         statCount++;
                     }
                     else
                     {
-                        VO_SendLevelFail(passData, statCount);
+                        VO_SendLevelResult(resultData, statCount);
                         statCount = 1;
-                        passData = _LevelFailData[i];
+                        resultData = _LevelResultData[i];
                     }
                 }
 
-                VO_SendLevelFail(passData, statCount);
-                _LevelFailData.Clear();
-                SaveGame.Save<List<LevelPassData>>(s_PP_GameName + s_PP_LevelFailData, _LevelFailData);
+                VO_SendLevelResult(resultData, statCount);
+                _LevelResultData.Clear();
+                SaveGame.Save<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, _LevelResultData);
 
             }
         }
@@ -347,12 +347,12 @@ public class IE_DataServices : MonoBehaviour
         SaveGame.Save(s_PP_GameName + s_PP_LogData, _LogData);
     }
 
-    public class LevelPassData
+    public class LevelResultData
     {
         public int levelID;
         public bool b_Fail;
 
-        public LevelPassData(int id, bool fail)
+        public LevelResultData(int id, bool fail)
         {
             levelID = id;
             b_Fail = fail;

@@ -250,7 +250,7 @@ public class JobTests
         int logins = Play.Server.Served().Length;
         s.Wait(10.2f);
         Assert.Contains(Play.Server.Served()[logins..], l => l.Contains("/" + IE_DataServices.s_LoginKey + " "));
-        IE_DataServices.instance.PVO_SendLevelPass(5, false);
+        IE_DataServices.instance.PVO_SendLevelResult(5, false);
         s.Until(() => Play.Served("b=" + id + "&c=") && Play.Served("d=LevelSuccess: 5&e=1"));
         Host.Quit();
         var log = SaveGame.Load(IE_DataServices.s_PP_GameName + IE_DataServices.s_PP_LogData, new List<IE_DataServices.LogData>());

@@ -202,10 +202,10 @@ public class RuleTests
     [Fact]
     public void LevelReportsMadeBeforeRegistrationAreSentAfterIt()
     {
-        var s = Play.Start(press: false, loaded: () => IE_DataServices.instance.PVO_SendLevelPass(3, true));
+        var s = Play.Start(press: false, loaded: () => IE_DataServices.instance.PVO_SendLevelResult(3, true));
         Assert.False(Play.Served("LevelFail: 3"));
         s.Until(() => IE_DataServices.instance.i_PlayerID > 0);
-        IE_DataServices.instance.PVO_SendLevelPass(4, false);
+        IE_DataServices.instance.PVO_SendLevelResult(4, false);
         s.Until(() => Play.Served("LevelSuccess: 4"), 1);
         Assert.True(Play.Served("b=" + IE_DataServices.instance.i_PlayerID + "&c="));
         Assert.True(Play.Served("d=LevelFail: 3&e=1"));
