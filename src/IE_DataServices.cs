@@ -110,8 +110,7 @@ public class IE_DataServices : MonoBehaviour
     {
         if (!b_RegisterDone)
         {
-            LevelResultData l = new LevelResultData(levelID, fail);
-            _LevelResultData.Add(l);
+            _LevelResultData.Add(new LevelResultData(levelID, fail));
             SaveGame.Save<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, _LevelResultData);
         }
         else
@@ -136,8 +135,7 @@ public class IE_DataServices : MonoBehaviour
         // If Level ID is -1, dont include it in the list.
         if (levelID > -1)
         {
-            LevelResultData l = new LevelResultData(levelID, fail);
-            _LevelResultData.Add(l);
+            _LevelResultData.Add(new LevelResultData(levelID, fail));
             SaveGame.Save<List<LevelResultData>>(s_PP_GameName + s_PP_LevelResultData, _LevelResultData);
         }
         yield return StartCoroutine(CO_InternetCheck());
