@@ -251,7 +251,7 @@ public class GameManager : MonoBehaviour
             yield return null;
         }
         circle.transform.parent.gameObject.SetActive(false);
-        tryAgain.GetComponent<RectTransform>().DOAnchorPos(Vector3.zero, 0.3f);
+        tryAgain.GetComponent<RectTransform>().DOAnchorPos(Vector2.zero, 0.3f);
 
 
     }

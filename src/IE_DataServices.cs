@@ -122,10 +122,9 @@ public class IE_DataServices : MonoBehaviour
     void VO_SendLevelResult(LevelResultData data, int count)
     {
         string desc = data.b_Fail ? "LevelFail: " + data.levelID : "LevelSuccess: " + data.levelID;
-        int c = count;
         if (!data.b_Fail)
-            c = 1;
-        string parameters = "a=" + s_GameID + "&b=" + i_PlayerID + "&c=" + ReturnDate(DateTime.Now) + "&d=" + desc + "&e=" + c;
+            count = 1;
+        string parameters = "a=" + s_GameID + "&b=" + i_PlayerID + "&c=" + ReturnDate(DateTime.Now) + "&d=" + desc + "&e=" + count;
         NetworkProxy np = new NetworkProxy();
         StartCoroutine(np.GetResponseFromRequest(s_LevelDataKey, parameters));
     }
